@@ -47,6 +47,12 @@ namespace ElriZo.Capture
 
         private bool dontUseWebSocket;
 
+        /// <summary>
+        /// ClientWebSocket works here. Read when a client opens, it gates the start of both the
+        /// WebSocket and the long polling.
+        /// </summary>
+        private bool SupportsWebSocket => true;
+
         public CaptureCore()
         {
             dontUseWebSocket = false;
@@ -130,7 +136,7 @@ namespace ElriZo.Capture
 
                             this.clientHandle = (long)result;
                             // The shared helper keeps the client handle as an int.
-                            CaptureHelper.ClientHandle = (int)result;
+                            AndroidExtension.ClientHandle = (int)result;
 
                             if (SupportsWebSocket)
                             {

@@ -6,6 +6,29 @@ namespace ElriZo.Capture
 {
     #region Objects
     /// <summary>
+    /// A client of the Capture service: a device that also owns the event channel.
+    /// </summary>
+    public abstract class ICapture : ICaptureDevice
+    {
+        public class CaptureEventArgs : EventArgs
+        {
+            public ICaptureDevice captureDevice;
+            public ICaptureEvent captureEvent;
+        }
+
+        public event EventHandler<CaptureEventArgs> CaptureEvent;
+
+        protected void OnCaptureEvent(object sender, ICaptureDevice captureDevice, ICaptureEvent captureEvent)
+        {
+            CaptureEvent?.Invoke(sender, new CaptureEventArgs { captureDevice = captureDevice, captureEvent = captureEvent });
+        }
+
+        public abstract bool DoNotUseWebSocket { get; set; }
+
+        public abstract Task<WaitResult> WaitForCaptureEventAsync(int ulTimeout, CancellationToken cancellationToken = default(CancellationToken));
+    }
+
+    /// <summary>
     /// Read-only version fields; the split into major, middle, minor and build parts and the month,
     /// day, year, hour and minute parts is all the interface fixes.
     /// </summary>
