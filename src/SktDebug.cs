@@ -12,7 +12,8 @@ namespace ElriZo.Capture
     {
         /// <summary>
         /// Bits 0x1 to 0x8 select severity and bits 0x10 and up select modules. The default enables
-        /// trace, warning and error for every module, but not DBGSKT_ALWAYS.
+        /// trace, warning and error for every module. A message tagged DBGSKT_ALWAYS passes
+        /// whatever this level holds.
         /// </summary>
         private static int gSktDbgLevel = SktDebug.DBGSKT_LEVEL.DBGSKT_TRACE | SktDebug.DBGSKT_LEVEL.DBGSKT_WARNING | SktDebug.DBGSKT_LEVEL.DBGSKT_ERROR | SktDebug.DBGSKT_LEVEL.DBGSKT_MODULES;
         private static int gSktDbgChannel = DBGSKT_CHANNEL.DBG_DEBUG_OUTPUT;
@@ -303,14 +304,14 @@ namespace ElriZo.Capture
         }
 
         /// <summary>
-        /// A message passes when every bit it carries is enabled, or when DBGSKT_ALWAYS is enabled
-        /// globally. For example, DBGSKT_LISTENERE (0x24) needs both 0x20 and 0x04. A message
-        /// tagged only DBGSKT_ALWAYS still needs the ALWAYS bit in the global level.
+        /// A message passes when every bit it carries is enabled, or when it carries DBGSKT_ALWAYS.
+        /// For example, DBGSKT_LISTENERE (0x24) needs both 0x20 and 0x04, while
+        /// DBGSKT_LISTENER | DBGSKT_ALWAYS (0x28) always passes.
         /// </summary>
         private static Boolean SktDbgCheckLevel( int nLevel )
         {
             return ( gSktDbgLevel & nLevel ) == nLevel
-                   || ( gSktDbgLevel & DBGSKT_LEVEL.DBGSKT_ALWAYS ) == DBGSKT_LEVEL.DBGSKT_ALWAYS;
+                   || ( nLevel & DBGSKT_LEVEL.DBGSKT_ALWAYS ) == DBGSKT_LEVEL.DBGSKT_ALWAYS;
         }
 
         private static void SktDbgDisable( int nLevel )
@@ -530,7 +531,7 @@ namespace ElriZo.Capture
             DBGSKT_MSG(DBGSKT_LISTENERW, "You should not see this trace");
             DBGSKT_MSG(DBGSKT_LISTENERE, "You should not see this trace");
 
-            // The listener module is disabled, so this line passes only through the global ALWAYS
+            // The listener module is disabled, so this line passes only through its own ALWAYS
             // bit.
             DBGSKT_MSG(DBGSKT_LISTENER | SktDebug.DBGSKT_LEVEL.DBGSKT_ALWAYS,  "You should see this trace");
 
@@ -585,6 +586,7 @@ namespace ElriZo.Capture
 
             public static void print(int level, string tag, string text)
             {
+                System.Diagnostics.Trace.Write(text);
             }
     	};
 
