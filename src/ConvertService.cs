@@ -5,7 +5,7 @@ namespace ElriZo.Capture
 {
     /// <summary>
     /// Maps between native toolkit objects and their service-side copies in both directions. The
-    /// version, device info, decoded data and data source helpers return null for null input.
+    /// version, device info, decoded data, data source and event helpers return null for null input.
     /// </summary>
     class ConvertService
     {
@@ -50,8 +50,7 @@ namespace ElriZo.Capture
         }
 
         /// <summary>
-        /// Converts both the device and the event. e.captureEvent must be non-null because
-        /// CaptureEventToService reads it without a check.
+        /// Converts both the device and the event. A null e.captureEvent gives a null event.
         /// </summary>
         internal static CaptureEventServiceArgs CaptureEventArgsToService(ICapture.CaptureEventArgs e)
         {
@@ -113,6 +112,10 @@ namespace ElriZo.Capture
         /// </summary>
         internal static ICaptureEventService CaptureEventToService(ICaptureEvent captureEvent)
         {
+            if (captureEvent == null)
+            {
+                return null;
+            }
             String eventString = "";
             byte[] dataArray = null;
             ICaptureDecodedData decodedData = null;

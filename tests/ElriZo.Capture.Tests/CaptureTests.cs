@@ -253,6 +253,9 @@ namespace ElriZo.Capture.Tests
             WaitResultService waited = await service.WaitForCaptureEventAsync(1000);
             Assert.Equal(0, waited.code);
             Assert.Equal(server.DeviceName, waited.captureEvent.DeviceInfo.Name);
+            WaitResultService none = await service.WaitForCaptureEventAsync(500);
+            Assert.True(none.code > 0);
+            Assert.Null(none.captureEvent);
 
             ICaptureDeviceService device = SktClassFactoryService.createDeviceInstance(service);
             Assert.Equal(0, await device.OpenAsync(server.DeviceGuid));
