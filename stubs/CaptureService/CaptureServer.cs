@@ -135,7 +135,20 @@ namespace CaptureServiceStandIn
             };
             client.Events.Enqueue(captureEvent);
             client.EventCount.Release();
-            client.Socket?.TryWrite(new JObject { ["jsonrpc"] = "2.0", ["result"] = captureEvent });
+            client.Socket?.TryWrite(Pushed(captureEvent));
+        }
+
+        /// <summary>
+        /// The message that carries an event on a WebSocket: a result with no request id.
+        /// </summary>
+        private static JObject Pushed(JObject captureEvent)
+        {
+            return new JObject { ["jsonrpc"] = "2.0", ["result"] = captureEvent };
+        }
+
+        private static JObject ErrorReply(JToken id, int code, string message)
+        {
+            return new JObject { ["jsonrpc"] = "2.0", ["id"] = id, ["error"] = new JObject { ["code"] = code, ["message"] = message } };
         }
 
         private async Task AcceptAsync()
@@ -203,7 +216,7 @@ namespace CaptureServiceStandIn
             catch (Exception ex)
             {
                 int code = ex is RpcException rpc ? rpc.Code : InvalidParams;
-                return new JObject { ["jsonrpc"] = "2.0", ["id"] = id, ["error"] = new JObject { ["code"] = code, ["message"] = ex.Message } };
+                return ErrorReply(id, code, ex.Message);
             }
         }
 
@@ -414,12 +427,12 @@ namespace CaptureServiceStandIn
                     outbox.TryWrite(new JObject { ["jsonrpc"] = "2.0", ["id"] = request["id"], ["result"] = new JObject() });
                     foreach (JObject captureEvent in client.Events)
                     {
-                        outbox.TryWrite(new JObject { ["jsonrpc"] = "2.0", ["result"] = captureEvent });
+                        outbox.TryWrite(Pushed(captureEvent));
                     }
                     return true;
                 }
             }
-            outbox.TryWrite(new JObject { ["jsonrpc"] = "2.0", ["id"] = request["id"], ["error"] = new JObject { ["code"] = UnknownHandle, ["message"] = "Unknown client handle" } });
+            outbox.TryWrite(ErrorReply(request["id"], UnknownHandle, "Unknown client handle"));
             outbox.TryComplete();
             return false;
         }

@@ -143,9 +143,7 @@ namespace ElriZo.Capture.Tests
             Assert.Equal(0, await device.OpenAsync(server.DeviceGuid));
             Assert.Equal(server.DeviceGuid, device.Guid);
 
-            ICaptureProperty property = SktClassFactory.createCaptureProperty();
-            property.ID = 300;
-            property.Type = SktConstants.SKTCLASS_PROPERTY_TYPE_STRING;
+            ICaptureProperty property = NewProperty(300, SktConstants.SKTCLASS_PROPERTY_TYPE_STRING);
             property.String = "device";
             Assert.Equal("device", (await RoundTripAsync(device, property)).String);
 
