@@ -29,15 +29,18 @@ namespace ElriZo.Capture
         private static CaptureDeviceService _captureDeviceService = new CaptureDeviceService();
         public static ICaptureService createCaptureInstance()
         {
+            _captureService = new CaptureService();
             return _captureService;
         }
         public static ICapturePropertyService createCaptureProperty()
         {
+            _capturePropertyService = new CapturePropertyService();
             return _capturePropertyService;
         }
 
         public static ICaptureDeviceService createDeviceInstance(ICaptureService capture)
         {
+            _captureDeviceService = new CaptureDeviceService();
             ((ICaptureDeviceService)_captureDeviceService).SetCaptureService(capture);
             return (CaptureDeviceService)_captureDeviceService;
         }
@@ -152,6 +155,7 @@ namespace ElriZo.Capture
         public CaptureService()
         {
             captureCore = SktClassFactory.createCaptureInstance();
+            captureDevice = captureCore;
             captureCore.CaptureEvent += CaptureCore_CaptureEvent;
         }
 

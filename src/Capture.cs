@@ -21,6 +21,7 @@ namespace ElriZo.Capture
         public Capture()
         {
             captureCore = SktClassFactory.createCaptureInstance();
+            captureDevice = captureCore;
             // The subscription re-raises core events through this wrapper, so handlers of
             // CaptureEvent see this Capture as the sender.
             captureCore.CaptureEvent += CaptureCore_CaptureEvent;

@@ -159,11 +159,11 @@ namespace ElriZo.Capture
                                                 res.Result.Result = resSocket.Result;
 
                                                 // make sure this client is closed
-                                                CloseAsync(cancellationToken);
+                                                CloseAsync(cancellationToken).Wait();
                                             }
                                         }
                                         return resSocket.Result;
-                                    });
+                                    }).Wait();
                                 }
                                 else
                                 {
@@ -722,7 +722,7 @@ namespace ElriZo.Capture
                     Value = new { id = PropertyValue, type = PropertyType, value = dataSrcObj };
                     break;
                 case SktConstants.SKTCLASS_PROPERTY_TYPE_VERSION_V2:
-                    Value = new { major = captureProperty.Version.dwMajor, middle = captureProperty.Version.dwMiddle, minor = captureProperty.Version.dwMinor, build = captureProperty.Version.dwBuild, year = captureProperty.Version.wYear, month = captureProperty.Version.wMonth, day = captureProperty.Version.wDay, hour = captureProperty.Version.wHour, minute = captureProperty.Version.wMinute }; 
+                    Value = new { id = PropertyValue, type = PropertyType, value = new { major = captureProperty.Version.dwMajor, middle = captureProperty.Version.dwMiddle, minor = captureProperty.Version.dwMinor, build = captureProperty.Version.dwBuild, year = captureProperty.Version.wYear, month = captureProperty.Version.wMonth, day = captureProperty.Version.wDay, hour = captureProperty.Version.wHour, minute = captureProperty.Version.wMinute } }; 
                     break;
                 default:
                     Value = new { id = PropertyValue, type = PropertyType }; 

@@ -581,8 +581,8 @@ namespace ElriZo.Capture
         private static class SktOutput
 	    {
             public const int kDebug = 1;
-            public const int kWarning = 1;
-            public const int kError = 1;
+            public const int kWarning = 2;
+            public const int kError = 3;
 
             public static void print(int level, string tag, string text)
             {

@@ -51,6 +51,8 @@ namespace ElriZo.Capture.Tests
         {
             var capture = new Capture();
             Assert.Equal(0, await capture.OpenAsync(AppInfo));
+            // A client is no device, so it has no device info.
+            Assert.Null(capture.DeviceInfo);
             Assert.Equal(0, await capture.CloseAsync());
         }
 
@@ -64,6 +66,11 @@ namespace ElriZo.Capture.Tests
             var capture = new Capture();
             ((CaptureCore)capture.captureCore).captureUrl = "http://127.0.0.1:" + port + "/Capture/v1/api";
             Assert.Equal(SktErrors.SKTERR_FAILED_TO_CONNECT_SERVER, await capture.OpenAsync(AppInfo));
+
+            // The service answers, but its WebSocket can't be reached: the open fails.
+            var noSocket = new Capture();
+            ((CaptureCore)noSocket.captureCore).captureWebSocketUrl = "ws://127.0.0.1:" + port + "/Capture/v1/api";
+            Assert.Equal(-53, await noSocket.OpenAsync(AppInfo));
 
             Assert.Equal(CaptureServer.InvalidParams, await new Capture().OpenAsync("{\"DeveloperId\":\"tests\"}"));
         }
@@ -225,6 +232,8 @@ namespace ElriZo.Capture.Tests
             Assert.Equal(SktConstants.SKTCLASS_PROPERTY_TYPE_VERSION_V2, version.Property.Type);
             Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { version.Property.Version.dwMajor, version.Property.Version.dwMiddle, version.Property.Version.dwMinor, version.Property.Version.dwBuild });
             Assert.Equal(2026, version.Property.Version.wYear);
+            ((CaptureProperty)version.Property)._Version._dwBuild = 5;
+            Assert.Equal(5, (await RoundTripAsync(capture, version.Property)).Version.dwBuild);
             await capture.CloseAsync();
         }
 
@@ -246,6 +255,7 @@ namespace ElriZo.Capture.Tests
             var serviceEvents = new BlockingCollection<CaptureEventServiceArgs>();
             service.MainCaptureEvent += (sender, e) => serviceEvents.Add(e);
             Assert.Equal(0, await service.OpenAsync(AppInfo));
+            Assert.Null(((CaptureService)service).DeviceInfo);
             Assert.True(serviceEvents.TryTake(out CaptureEventServiceArgs arrival, Patience));
             Assert.Equal(server.DeviceGuid, arrival.captureEvent.DeviceInfo.Guid);
             WaitResultService waited = await service.WaitForCaptureEventAsync(1000);
@@ -256,6 +266,7 @@ namespace ElriZo.Capture.Tests
             Assert.Null(none.captureEvent);
 
             ICaptureDeviceService device = SktClassFactoryService.createDeviceInstance(service);
+            Assert.NotSame(device, SktClassFactoryService.createDeviceInstance(service));
             Assert.Equal(0, await device.OpenAsync(server.DeviceGuid));
             server.Scan("service scan");
             Assert.True(serviceEvents.TryTake(out CaptureEventServiceArgs scan, Patience));
