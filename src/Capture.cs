@@ -51,12 +51,8 @@ namespace ElriZo.Capture
         /// </summary>
         private void CaptureCore_CaptureEvent(object sender, ICapture.CaptureEventArgs e)
         {
-            var cEvent = new ICapture.CaptureEventArgs();
-
-            try { cEvent = e; }
-            catch (System.Exception ex) { System.Diagnostics.Debug.WriteLine(ex.Message); }
             // With no subscribers the event is dropped silently.
-            CaptureEvent?.Invoke(this, cEvent);
+            CaptureEvent?.Invoke(this, e);
         }
 
         public override bool DoNotUseWebSocket
@@ -108,12 +104,10 @@ namespace ElriZo.Capture
 
         public override Task<PropertyResult> SetPropertyAsync(ICaptureProperty captureProperty, CancellationToken cancellationToken = new CancellationToken())
         {
-            var prop = captureProperty;
-
             // Copies the core's result into a new PropertyResult. As with
             // WaitForCaptureEventAsync, a faulted or cancelled core task makes this task fault
             // with AggregateException.
-            return captureCore.SetPropertyAsync(prop, cancellationToken).ContinueWith((res) =>
+            return captureCore.SetPropertyAsync(captureProperty, cancellationToken).ContinueWith((res) =>
              {
                  return new PropertyResult { Message = res.Result.Message, Result = res.Result.Result, Property = res.Result.Property };
              });
@@ -121,9 +115,7 @@ namespace ElriZo.Capture
 
         public override Task<PropertyResult> GetPropertyAsync(ICaptureProperty captureProperty, CancellationToken cancellationToken = new CancellationToken())
         {
-            var prop = captureProperty;
-
-            return captureCore.GetPropertyAsync(prop, cancellationToken).ContinueWith((res) =>
+            return captureCore.GetPropertyAsync(captureProperty, cancellationToken).ContinueWith((res) =>
             {
                 return new PropertyResult { Message = res.Result.Message, Result = res.Result.Result, Property = res.Result.Property };
             });

@@ -65,9 +65,8 @@ namespace ElriZo.Capture
         /// </summary>
         public CaptureCore(ICapture clientCore)
         {
-            CaptureCore CaptureCore = (CaptureCore)clientCore;
-            this.clientHandle = CaptureCore.clientHandle;
-            mainClientCore = CaptureCore;
+            mainClientCore = (CaptureCore)clientCore;
+            this.clientHandle = mainClientCore.clientHandle;
         }
 
         #region public overriden methods
@@ -761,7 +760,7 @@ namespace ElriZo.Capture
                     CaptureCore capDevice;
                     if (SktErrors.SKTSUCCESS(RetrieveCaptureDevice(handle, out capDevice)))
                     {
-                        captureDevice = capDevice as ICaptureDevice;
+                        captureDevice = capDevice;
                     }
                 }
 
@@ -816,8 +815,8 @@ namespace ElriZo.Capture
 
                 // all event types can sometime return an integer result (see notifications)
                 // check the eveent result and return the value to the caller
-                Newtonsoft.Json.Linq.JToken eventResult = ((Newtonsoft.Json.Linq.JToken)jsonObject).SelectToken("result.event.result");
-                Newtonsoft.Json.Linq.JToken eventValueResult = ((Newtonsoft.Json.Linq.JToken)jsonObject).SelectToken("result.event.value.result");
+                Newtonsoft.Json.Linq.JToken eventResult = jsonObject.SelectToken("result.event.result");
+                Newtonsoft.Json.Linq.JToken eventValueResult = jsonObject.SelectToken("result.event.value.result");
                 if (eventResult == null)
                 {
                     // look for an event value result

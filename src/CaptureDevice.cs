@@ -117,11 +117,9 @@ namespace ElriZo.Capture
         /// </param>
         public override Task<PropertyResult> GetPropertyAsync(ICaptureProperty captureProperty, CancellationToken cancellationToken = new CancellationToken())
         {
-            var prop = captureProperty;
-
             // The continuation reads res.Result, so a faulted or cancelled device task makes this
             // task fault with AggregateException.
-            return device.GetPropertyAsync(prop, cancellationToken).ContinueWith((res) =>
+            return device.GetPropertyAsync(captureProperty, cancellationToken).ContinueWith((res) =>
             {
                 return new PropertyResult { Message = res.Result.Message, Result = res.Result.Result, Property = res.Result.Property };
             });
@@ -156,10 +154,8 @@ namespace ElriZo.Capture
         /// </param>
         public override Task<PropertyResult> SetPropertyAsync(ICaptureProperty captureProperty, CancellationToken cancellationToken = new CancellationToken())
         {
-            var prop = captureProperty;
-
             // Same result copying and fault behaviour as GetPropertyAsync.
-            return device.SetPropertyAsync(prop, cancellationToken).ContinueWith((res) =>
+            return device.SetPropertyAsync(captureProperty, cancellationToken).ContinueWith((res) =>
             {
                 return new PropertyResult { Message = res.Result.Message, Result = res.Result.Result, Property = res.Result.Property };
             });

@@ -41,8 +41,8 @@ namespace ElriZo.Capture
         public static ICaptureDeviceService createDeviceInstance(ICaptureService capture)
         {
             _captureDeviceService = new CaptureDeviceService();
-            ((ICaptureDeviceService)_captureDeviceService).SetCaptureService(capture);
-            return (CaptureDeviceService)_captureDeviceService;
+            _captureDeviceService.SetCaptureService(capture);
+            return _captureDeviceService;
         }
     }
     #endregion

@@ -85,9 +85,8 @@ namespace ElriZo.Capture
             CaptureDeviceInfoService service = null;
             if (deviceInfo != null)
             {
-                String guid = deviceInfo.Guid;
                 service = new CaptureDeviceInfoService();
-                service.Initialize(guid, deviceInfo.Name, deviceInfo.Type);
+                service.Initialize(deviceInfo.Guid, deviceInfo.Name, deviceInfo.Type);
             }
 
             return service;

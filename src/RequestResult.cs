@@ -17,7 +17,7 @@ namespace ElriZo.Capture
         /// </summary>
         public PropertyResult GetPropertyResult()
         {
-            return new PropertyResult() { Result = Result, Message = Message, Property = captureProperty }; ;
+            return new PropertyResult() { Result = Result, Message = Message, Property = captureProperty };
         }
     }
 }

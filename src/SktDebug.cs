@@ -262,9 +262,9 @@ namespace ElriZo.Capture
                 * prefix size at compile time it is possible to abort stack allocated resources if
                 * the traces are too long
                 */
-                if( (Int64)format.Length > DBGSKT_MAX_LENGTH - trace.Length )
+                if( format.Length > DBGSKT_MAX_LENGTH - trace.Length )
                 {
-                    format = format.Substring(0, (int)(DBGSKT_MAX_LENGTH - trace.Length - 5));
+                    format = format.Substring(0, DBGSKT_MAX_LENGTH - trace.Length - 5);
                     bIsFileNameTruncated = true;
                 }
 
