@@ -134,7 +134,7 @@ namespace ElriZo.Capture
                             cancellationTokenForLongPolling = null;
 
                             this.clientHandle = (long)result;
-                            // The shared helper keeps the client handle as an int.
+                            // The shared helper gets the client handle narrowed to an int.
                             AndroidExtension.ClientHandle = (int)result;
 
                             if (SupportsWebSocket)
@@ -151,7 +151,7 @@ namespace ElriZo.Capture
                                             {
                                                 // cross platform environment; start long polling
                                                 StartLongPolling();
-                                                res.Result.Result = 0; // success
+                                                res.Result.Result = SktErrors.SKTSUCCESS_CODE;
                                             }
                                             else
                                             {

@@ -53,8 +53,8 @@ namespace ElriZo.Capture
         /// </summary>
         public CaptureEvent()
         {
-            eventID = 0;
-            dataType = 0;
+            eventID = DeviceConstants.CAPTURE_EVENT_NONE;
+            dataType = DeviceConstants.CAPTURE_EVENT_TYPE_NONE;
             dataLong = 0;
             dataString = null;
         }
