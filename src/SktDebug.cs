@@ -208,7 +208,7 @@ namespace ElriZo.Capture
                                                     int nLine, 
                                                     string format )
         {
-            Boolean bIsFileNameTruncated = false;
+            Boolean bIsMessageTruncated = false;
             int nSeverity = SktDebug.SktOutput.kDebug;
             // Filtering happens before any string is built, so suppressed messages cost only the
             // level check.
@@ -265,12 +265,12 @@ namespace ElriZo.Capture
                 if( format.Length > DBGSKT_MAX_LENGTH - trace.Length )
                 {
                     format = format.Substring(0, DBGSKT_MAX_LENGTH - trace.Length - 5);
-                    bIsFileNameTruncated = true;
+                    bIsMessageTruncated = true;
                 }
 
                 trace.Append(format);
 
-                if( bIsFileNameTruncated == true) {
+                if( bIsMessageTruncated == true) {
                     // this is to notify the User that the string has been truncated
                     trace.Append("...");
                 }
@@ -567,8 +567,8 @@ namespace ElriZo.Capture
             // this is to verify that the correct number of lines have been set since the beginning of test
             if( ( gSktDbgLineCount - initialLineCount ) < 31)
             {
-                int startLine= gSktDbgLineCount - initialLineCount;
-                DBGSKT_MSG(DBGSKT_LEVEL.DBGSKT_ERROR, "Number of displayed traces doesn't match:" + System.Convert.ToString(startLine) + " instead of " + System.Convert.ToString( 31) );
+                int displayedLineCount= gSktDbgLineCount - initialLineCount;
+                DBGSKT_MSG(DBGSKT_LEVEL.DBGSKT_ERROR, "Number of displayed traces doesn't match:" + System.Convert.ToString(displayedLineCount) + " instead of " + System.Convert.ToString( 31) );
                 bRootReturnValue = false;
             }
             return bRootReturnValue;
